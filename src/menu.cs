@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace VIO
+{
+    class menu
+    {
+        public menu()
+        {
+        }
+    }
+}
