@@ -34,14 +34,14 @@ namespace VIO
         //Working directory
         private string AppPath;
 
-        private string DIR_temp = "Temp\\";
-        private string DIR_DeadZones = "DeadZones\\";
+        private string DIR_temp = "Temp/";
+        private string DIR_DeadZones = "DeadZones/";
 
-        private string FILE_log_errors = "\\VIO-errors.log";
-        private string FILE_settings = "\\settings.conf";
+        private string FILE_log_errors = "/VIO-errors.log";
+        private string FILE_settings = "/settings.conf";
 
         //Sound path
-        private string sound_file = "rsc\\bip.wav";
+        private string sound_file = "rsc/bip.wav";
         private Sound sound;
 
         //Var
@@ -471,9 +471,9 @@ namespace VIO
         {
             this.flag_quit = false;
 
-            // The folder of the running assembly, with a trailing backslash. All relative
+            // The folder of the running assembly, with a trailing separator. All relative
             // resource, temp, key and mask paths are joined onto it.
-            this.AppPath = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase)) + "\\";
+            this.AppPath = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)) + "/";
             this.AppStarted = DateTime.Now;
 
             this.sound = new Sound(this.AppPath + this.sound_file);
@@ -579,7 +579,7 @@ namespace VIO
             MENU_about_logo.Height = ((this.Width - (width_margin + width_right)) * 19) / 48;
             MENU_about_logo.Location = new Point(0, 4);
             MENU_about_logo.SizeMode = PictureBoxSizeMode.StretchImage;
-            MENU_about_logo.Image = new Bitmap(this.AppPath + "rsc\\vio_logo_about.jpg");
+            MENU_about_logo.Image = new Bitmap(this.AppPath + "rsc/vio_logo_about.jpg");
             //Add item to page
             this.MENU_about.Controls.Add(MENU_about_logo);
             /* ________________________________________________*/
@@ -739,7 +739,7 @@ namespace VIO
 
             //Create Textbox
             this.MENU_detection_save_path = new System.Windows.Forms.TextBox();
-            this.MENU_detection_save_path.Text = "\\VIO\\";
+            this.MENU_detection_save_path.Text = "/VIO/";
             this.MENU_detection_save_path.Width = (this.Width - (width_margin + width_right));
             this.MENU_detection_save_path.Location = new Point(width_margin, lbl_menu_detection_save_path.Location.Y + space_after_lbl);
             this.MENU_detection.Controls.Add(this.MENU_detection_save_path);
@@ -1637,7 +1637,7 @@ namespace VIO
         /// <summary>
         /// Opens the folder picker when the save-path box gets focus. The flags stop it from
         /// reopening when focus returns to the box after the dialog closes. The dialog result
-        /// replaces the text only on OK, with a trailing backslash added.
+        /// replaces the text only on OK, with a trailing separator added.
         /// </summary>
         private void ShowOpenFolderDialog(object sender, EventArgs e)
         {
@@ -1652,7 +1652,7 @@ namespace VIO
                 DialogResult result = dialog.ShowDialog();
                 if (result == DialogResult.OK)
                 {
-                    this.MENU_detection_save_path.Text = dialog.SelectedFolder + "\\";
+                    this.MENU_detection_save_path.Text = dialog.SelectedFolder + "/";
                 }
                 this.MENU_detection_save_path_showfiledialog_in = false;
             }
@@ -2093,12 +2093,12 @@ namespace VIO
                 // resolutions are edited in a separate bitmap.
                 if (this.MENU_dead_zones_resolution.SelectedIndex == this.MENU_camera_resolution.SelectedIndex)
                 {
-                    this.Pic_deadzones = new Bitmap(this.AppPath + DIR_DeadZones + this.MENU_dead_zones_resolution.Text + ".jpg");
+                    this.Pic_deadzones = new Bitmap(new Bitmap(this.AppPath + DIR_DeadZones + this.MENU_dead_zones_resolution.Text + ".jpg"));
                     this.MENU_dead_zones_picture.Image = this.Pic_deadzones;
                 }
                 else
                 {
-                    Bitmap temp = new Bitmap(this.AppPath + DIR_DeadZones + this.MENU_dead_zones_resolution.Text + ".jpg");
+                    Bitmap temp = new Bitmap(new Bitmap(this.AppPath + DIR_DeadZones + this.MENU_dead_zones_resolution.Text + ".jpg"));
                     this.MENU_dead_zones_picture.Image = temp;
                 }
             }
@@ -2193,6 +2193,7 @@ namespace VIO
                     this.Camera.Close();
                     System.Threading.Thread.Sleep(2000);
                     this.Camera.Open(this.Resolutions[this.camera_resolution]);
+                    this.Reset_resolution = false;
                 }
 
                 // Capture_temp_files is indexed with 1 + Temp_file_toggle. The toggle is always 1
@@ -2215,7 +2216,7 @@ namespace VIO
                 // wait for the next pass.
                 if (File.Exists(this.Capture_temp_files[1 + this.Temp_file_toggle]))
                 {
-                    this.Pic_captured = new Bitmap(this.Capture_temp_files[1 + this.Temp_file_toggle]);
+                    this.Pic_captured = new Bitmap(new Bitmap(this.Capture_temp_files[1 + this.Temp_file_toggle]));
                 }
                 if (this.Pic_captured != null)
                 {
@@ -2272,12 +2273,12 @@ namespace VIO
                     if (timeDiffs.TotalDays >= 7)
                     {
                         MessageBox.Show("Trial Version 7 days done. Thank you !");
-                        this.quit();
+                        this.Invoke(new ThreadStart(this.quit));
                     }
                     if (DateTime.Now.Subtract(AppStarted).TotalSeconds >= 300)
                     {
                         MessageBox.Show("Trial Version 5 minutes done. Thank you !");
-                        this.quit();
+                        this.Invoke(new ThreadStart(this.quit));
                     }
                 }
             }
@@ -2465,7 +2466,7 @@ namespace VIO
 
         #region picturesmanagement
         /// <summary>
-        /// Saves the picture into save_path\YYYY-MM-DD\HH-mm-ss.jpg and records the path for e-mail
+        /// Saves the picture into save_path/YYYY-MM-DD/HH-mm-ss.jpg and records the path for e-mail
         /// attachment. Before the startup delay has passed it does nothing and leaves Pic_to_attach
         /// unchanged.
         /// </summary>
@@ -2491,9 +2492,9 @@ namespace VIO
                 string dir_path = YYYY + "-" + MM + "-" + DD;
                 string file_path = HH + "-" + mm + "-" + ss;
 
-                // save_path is expected to end with a backslash. The folder dialog appends one,
-                // and the default path "\VIO\" has one.
-                string path_complete = save_path + dir_path + "\\" + file_path + ".jpg";
+                // save_path is expected to end with a separator. The folder dialog appends one,
+                // and the default path "/VIO/" has one.
+                string path_complete = save_path + dir_path + "/" + file_path + ".jpg";
 
                 if (!Directory.Exists(save_path + dir_path))
                 {
@@ -2508,7 +2509,7 @@ namespace VIO
                     {
                         string file_path_01 = "0" + cnt.ToString();
                         file_path = HH + "-" + mm + "-" + ss + "_" + file_path_01;
-                        path_complete = save_path + dir_path + "\\" + file_path + ".jpg";
+                        path_complete = save_path + dir_path + "/" + file_path + ".jpg";
                         cnt = cnt + 1;
                     }
                 }
