@@ -64,7 +64,7 @@ namespace VIO
             {
                 folder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "camera");
             }
-            if (this.resolution == null || !Directory.Exists(folder))
+            if (!Directory.Exists(folder))
             {
                 return;
             }
