@@ -528,7 +528,7 @@ namespace VIO
             this.MENU = new System.Windows.Forms.TabControl();
             //size
             this.MENU.Width = this.Width;
-            this.MENU.Height = this.Height;
+            this.MENU.Height = this.ClientSize.Height;
             //UI base
             this.MENU.Visible = false;
             /* ________________________________________________*/
@@ -1444,6 +1444,18 @@ namespace VIO
             this.MENU_detection_save_path.GotFocus += new System.EventHandler(ShowOpenFolderDialog);
             this.MENU_detection_save_path.LostFocus += new System.EventHandler(ShowOpenFolderDialog_lostfocus);
 
+            // The settings' combo boxes are pick-only, as on the phone: Set_settings reads their
+            // SelectedItem.
+            foreach (TabPage page in this.MENU.TabPages)
+            {
+                foreach (Control item in page.Controls)
+                {
+                    if (item is ComboBox)
+                    {
+                        ((ComboBox)item).DropDownStyle = ComboBoxStyle.DropDownList;
+                    }
+                }
+            }
 
             //Add menu to base form
             this.Controls.Add(this.MENU);

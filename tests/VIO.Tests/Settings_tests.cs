@@ -8,7 +8,7 @@ namespace VIO.Tests
 {
     /// <summary>
     /// The settings screen: OK saves every tab, a new VIO loads them back; the lists of phone
-    /// numbers and mail addresses; a change of resolution.
+    /// numbers and mail addresses; a combo box typed into; a change of resolution.
     /// </summary>
     public class Settings_tests
     {
@@ -74,6 +74,9 @@ namespace VIO.Tests
 
                     entries.SelectedIndex = 0;
                     Assert.True(add.Visible && typed.Visible);
+                    // Scrolled to, Add lies inside the window, where the mouse reaches it.
+                    page.ScrollControlIntoView(add);
+                    Assert.True(vio.ClientRectangle.Contains(vio.RectangleToClient(add.RectangleToScreen(add.ClientRectangle))));
                     typed.Text = list.Entry;
                     add.PerformClick();
                     Assert.Equal(new object[] { list.Entry }, entries.Items.Cast<object>().Skip(1));
@@ -89,6 +92,28 @@ namespace VIO.Tests
                     remove.PerformClick();
                     Assert.Single(entries.Items);
                 }
+            }
+            finally
+            {
+                Quit(vio);
+            }
+        }
+
+        [Fact]
+        public void OK_after_text_is_typed_into_a_combo_box_keeps_VIO_running_and_saves_the_selected_item()
+        {
+            var vio = Start(Frames(Still), "DETECTION_PLAY_SOUND=1");
+            try
+            {
+                ComboBox rotation = After<ComboBox>(Settings_tab(vio, "Camera"), "Rotation");
+                rotation.SelectedIndex = 2;
+                // "9" typed into the box (WM_CHAR), as the window system hands the key on.
+                Message key = Message.Create(rotation.Handle, 0x0102, (System.IntPtr)'9', System.IntPtr.Zero);
+                rotation.WindowTarget.OnMessage(ref key);
+                Left_key(vio).PerformClick();
+
+                Assert.Contains("CAMERA_ROTATION=2", Settings_file());
+                Assert.Equal("Screen Off", Left_key(vio).Text);
             }
             finally
             {
