@@ -55,6 +55,7 @@ namespace VIO.Tests
             var vio = Start(Frames(Still), "DEADZONES_PENWIDTH=200", "DETECTION_PLAY_SOUND=1");
             try
             {
+                Assert.True(Pump_until(() => Preview(vio).Image != null, 10));
                 TabPage page = Settings_tab(vio, "Dead zones");
                 PictureBox mask = page.Controls.OfType<PictureBox>().Single();
                 typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
