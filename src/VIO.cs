@@ -1684,11 +1684,12 @@ namespace VIO
 
         /// <summary>
         /// Copies the list box into sms_numbers, skipping entry 0, which is the "(new number)"
-        /// placeholder. The list is rebuilt only when at least one real entry exists.
+        /// placeholder. The list is rebuilt whenever the placeholder is there, so removing the last
+        /// number empties it.
         /// </summary>
         private void check_phone_numbers()
         {
-            if (this.MENU_sms_numbers.Items.Count > 1)
+            if (this.MENU_sms_numbers.Items.Count > 0)
             {
                 this.sms_numbers = new List<string>();
                 for (int tmp = 1; tmp < this.MENU_sms_numbers.Items.Count; tmp++)
@@ -1747,7 +1748,7 @@ namespace VIO
         /// </summary>
         private void check_mailto()
         {
-            if (this.MENU_email_mailto.Items.Count > 1)
+            if (this.MENU_email_mailto.Items.Count > 0)
             {
                 this.email_mailto = new List<string>();
                 for (int tmp = 1; tmp < this.MENU_email_mailto.Items.Count; tmp++)
@@ -2020,6 +2021,11 @@ namespace VIO
             {
                 this.Camera_viewer.Width = width;
                 this.Camera_viewer.Height = height;
+                // Keep ratio takes the height from the width and the camera's ratio.
+                if (this.camera_format == "Stretch (keep ratio)")
+                {
+                    this.Camera_viewer.Height = width * this.Resolutions[this.camera_resolution].Height / this.Resolutions[this.camera_resolution].Width;
+                }
             }
         }
         #endregion
@@ -2054,6 +2060,8 @@ namespace VIO
 
             Graphics GRAPHICS = Graphics.FromImage(this.MENU_dead_zones_picture.Image);
             GRAPHICS.FillEllipse(paint, (e.X - ((int)(this.MENU_dead_zones_penwidth.Value) / 2)), (e.Y - ((int)(this.MENU_dead_zones_penwidth.Value) / 2)), (int)(this.MENU_dead_zones_penwidth.Value), (int)(this.MENU_dead_zones_penwidth.Value));
+            GRAPHICS.Dispose();
+            paint.Dispose();
 
             this.MENU_dead_zones_picture.Invalidate();
             // Save is enabled only after something has been drawn.
@@ -2377,7 +2385,7 @@ namespace VIO
                             //Store the pic in temp storage, only if "Save pics" option is disabled
                             if (this.detection_save_enable == false)
                             {
-                                this.Save_pic(this.DIR_temp, ref this.Pic_captured);
+                                this.Save_pic(this.AppPath + this.DIR_temp, ref this.Pic_captured);
                             }
 
                             //Deal with the Email. Return true when it's done (after X pictures, X = maxpics)
@@ -2719,15 +2727,18 @@ namespace VIO
 
         /// <summary>
         /// Sends through the account named in the account combo box. When pictures are not kept,
-        /// the temp folder that held them is deleted after sending.
+        /// the dated folders that held them in VIO's temp folder are deleted after sending.
         /// </summary>
         private void EMAILSend()
         {
             this.EMAIL.Send(this.MENU_email_account.Text);
-            //Empty temp directory if save pic is disabled
+            //Empty temp directory of its picture folders if save pic is disabled; the live frames stay
             if (this.detection_save_enable == false)
             {
-                Directory.Delete(DIR_temp, true);
+                foreach (string picture_dir in Directory.GetDirectories(this.AppPath + DIR_temp))
+                {
+                    Directory.Delete(picture_dir, true);
+                }
             }
         }
         #endregion

@@ -58,7 +58,16 @@ namespace VIO
         void Reception(IAsyncResult iar)
         {
             Socket client = (Socket)iar.AsyncState;
-            int recv = client.EndReceive(iar);
+            int recv;
+            try
+            {
+                recv = client.EndReceive(iar);
+            }
+            catch (SocketException)
+            {
+                // The client dropped the connection: closed below as an ended one.
+                recv = 0;
+            }
             if (recv > 0)
             {
                 string msg = Encoding.Unicode.GetString(MyBuff, 0, recv);
@@ -84,7 +93,7 @@ namespace VIO
             MemoryStream ms = new MemoryStream();
             pic.Save(ms, ImageFormat.Jpeg);
  
-            byte[] data = ms.GetBuffer();   // 画像のバイト配列
+            byte[] data = ms.ToArray();   // 画像のバイト配列
 
             Client.Send(data);
 
@@ -122,7 +131,7 @@ namespace VIO
         {
             MemoryStream ms = new MemoryStream();
             bmp.Save(ms, ImageFormat.Jpeg);
-            byte[] bmpBytes = ms.GetBuffer();
+            byte[] bmpBytes = ms.ToArray();
             bmp.Dispose();
 
             ms.Close();

@@ -112,4 +112,36 @@ namespace VIO.Tests
             Assert.All(this.run.Sms, sms => Assert.Matches(@"Body: Motion at home \S+", sms));
         }
     }
+
+    public class Alerts_without_saving_tests
+    {
+        [Fact]
+        public void With_saving_off_the_pictures_to_mail_are_kept_in_the_Temp_folder_of_VIO_and_not_of_the_working_folder()
+        {
+            string outbox = New_folder();
+            Environment.SetEnvironmentVariable("VIO_OUTBOX", outbox);
+            Environment.SetEnvironmentVariable("VIO_EMAIL_ACCOUNTS", "home");
+            var vio = Start(Frames(Moving), "DETECTION_SAVE_PICS_ENABLE=1", "DETECTION_PLAY_SOUND=1", "EMAIL_ENABLE=0", "EMAIL_MAXPICS=2", "EMAIL_MAILTO=a@example.org;");
+            string own = Path.GetFullPath("Temp/notes.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(own));
+            File.WriteAllText(own, "mine");
+            try
+            {
+                Assert.True(Pump_until(() => Directory.GetFiles(outbox, "email-*").Length > 0, 60));
+                // After the mail is sent, the live frames beside the pictures are still there.
+                Image first = Preview(vio).Image;
+                Assert.True(Pump_until(() => Preview(vio).Image != first, 5), "the preview goes on");
+            }
+            finally
+            {
+                Quit(vio);
+                Environment.SetEnvironmentVariable("VIO_OUTBOX", null);
+                Environment.SetEnvironmentVariable("VIO_EMAIL_ACCOUNTS", null);
+            }
+            string mail = File.ReadAllText(Directory.GetFiles(outbox, "email-*").First());
+            Assert.Equal(2, Alerts_run.Attachments(mail).Length);
+            Assert.All(Alerts_run.Attachments(mail), path => Assert.StartsWith(App_path + "Temp/", path));
+            Assert.Equal("mine", File.ReadAllText(own));
+        }
+    }
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -64,7 +65,7 @@ namespace VIO.Tests
             var vio = Start(Frames(Still), "DETECTION_PLAY_SOUND=1");
             try
             {
-                foreach (var list in new[] { new { Tab = "Sms", Label = "Phone numbers", Entry = "+33612345678" }, new { Tab = "Email", Label = "Mail to", Entry = "me@example.org" } })
+                foreach (var list in new[] { new { Tab = "Sms", Label = "Phone numbers", Entry = "+33612345678", Alerted = "sms_numbers" }, new { Tab = "Email", Label = "Mail to", Entry = "me@example.org", Alerted = "email_mailto" } })
                 {
                     TabPage page = Settings_tab(vio, list.Tab);
                     ListBox entries = After<ListBox>(page, list.Label);
@@ -91,6 +92,8 @@ namespace VIO.Tests
                     Assert.True(remove.Visible);
                     remove.PerformClick();
                     Assert.Single(entries.Items);
+                    // The alerts no longer go to the entry removed last.
+                    Assert.Empty((IEnumerable)Field(vio, list.Alerted));
                 }
             }
             finally
