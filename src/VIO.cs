@@ -2727,17 +2727,21 @@ namespace VIO
 
         /// <summary>
         /// Sends through the account named in the account combo box. When pictures are not kept,
-        /// the dated folders that held them in VIO's temp folder are deleted after sending.
+        /// the pictures it sent from VIO's temp folder are deleted after sending. The live frames
+        /// and the picture saved for the next mail stay.
         /// </summary>
         private void EMAILSend()
         {
             this.EMAIL.Send(this.MENU_email_account.Text);
-            //Empty temp directory of its picture folders if save pic is disabled; the live frames stay
+            //Delete the sent pictures from the temp directory if save pic is disabled
             if (this.detection_save_enable == false)
             {
-                foreach (string picture_dir in Directory.GetDirectories(this.AppPath + DIR_temp))
+                foreach (Microsoft.WindowsMobile.PocketOutlook.Attachment sent in this.EMAIL.Attachments)
                 {
-                    Directory.Delete(picture_dir, true);
+                    if (sent.FileName.StartsWith(this.AppPath + DIR_temp))
+                    {
+                        File.Delete(sent.FileName);
+                    }
                 }
             }
         }

@@ -127,7 +127,7 @@ namespace VIO.Tests
             File.WriteAllText(own, "mine");
             try
             {
-                Assert.True(Pump_until(() => Directory.GetFiles(outbox, "email-*").Length > 0, 60));
+                Assert.True(Pump_until(() => Directory.GetFiles(outbox, "email-*").Length > 1, 60));
                 // After the mail is sent, the live frames beside the pictures are still there.
                 Image first = Preview(vio).Image;
                 Assert.True(Pump_until(() => Preview(vio).Image != first, 5), "the preview goes on");
@@ -138,9 +138,12 @@ namespace VIO.Tests
                 Environment.SetEnvironmentVariable("VIO_OUTBOX", null);
                 Environment.SetEnvironmentVariable("VIO_EMAIL_ACCOUNTS", null);
             }
-            string mail = File.ReadAllText(Directory.GetFiles(outbox, "email-*").First());
-            Assert.Equal(2, Alerts_run.Attachments(mail).Length);
-            Assert.All(Alerts_run.Attachments(mail), path => Assert.StartsWith(App_path + "Temp/", path));
+            foreach (string mail in Directory.GetFiles(outbox, "email-*").OrderBy(name => name, StringComparer.Ordinal).Take(2).Select(File.ReadAllText))
+            {
+                // The picture that sends a mail is the first of the next.
+                Assert.Equal(2, Alerts_run.Attachments(mail).Length);
+                Assert.All(Alerts_run.Attachments(mail), path => Assert.StartsWith(App_path + "Temp/", path));
+            }
             Assert.Equal("mine", File.ReadAllText(own));
         }
     }
