@@ -2738,7 +2738,7 @@ namespace VIO
             {
                 foreach (Microsoft.WindowsMobile.PocketOutlook.Attachment sent in this.EMAIL.Attachments)
                 {
-                    if (sent.FileName.StartsWith(this.AppPath + DIR_temp))
+                    if (sent.FileName.StartsWith(this.AppPath + this.DIR_temp))
                     {
                         File.Delete(sent.FileName);
                     }

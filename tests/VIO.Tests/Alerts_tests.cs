@@ -113,6 +113,9 @@ namespace VIO.Tests
         }
     }
 
+    /// <summary>
+    /// One run of VIO with mail on and saving off: the pictures to mail wait in VIO's own Temp/.
+    /// </summary>
     public class Alerts_without_saving_tests
     {
         [Fact]
