@@ -850,7 +850,7 @@ namespace VIO
             this.MENU_detection_filter_squares_width.Minimum = 1;
             // camera_resolution is still 0 here because settings are loaded later, so the limit is
             // half the width of the first listed resolution.
-            this.MENU_detection_filter_squares_width.Maximum = Convert.ToInt32(Math.Abs(this.Resolutions[camera_resolution].Width)) / 2;
+            this.MENU_detection_filter_squares_width.Maximum = Math.Abs(this.Resolutions[camera_resolution].Width) / 2;
             this.MENU_detection_filter_squares_width.Increment = 1;
             this.MENU_detection_filter_squares_width.Value = 30;
             this.MENU_detection_filter_squares_width.Width = (this.Width - (width_margin + width_right));
@@ -1156,7 +1156,7 @@ namespace VIO
             outlookSession = new OutlookSession();
             for (int idx_entry = 0; idx_entry < outlookSession.EmailAccounts.Count; idx_entry++)
             {
-                this.MENU_email_account.Items.Add(((Account)(outlookSession.EmailAccounts[idx_entry])).Name);
+                this.MENU_email_account.Items.Add(outlookSession.EmailAccounts[idx_entry].Name);
             }
             // With no mail account, nothing is selected and the account text is empty when
             // sending.
@@ -1965,8 +1965,8 @@ namespace VIO
             {
                 case "Normal":
                     this.Camera_viewer.SizeMode = PictureBoxSizeMode.Normal;
-                    temp_viewer_width = Convert.ToInt32(Math.Abs(this.Resolutions[this.camera_resolution].Width));
-                    temp_viewer_height = Convert.ToInt32(Math.Abs(this.Resolutions[this.camera_resolution].Height));
+                    temp_viewer_width = Math.Abs(this.Resolutions[this.camera_resolution].Width);
+                    temp_viewer_height = Math.Abs(this.Resolutions[this.camera_resolution].Height);
                     this.Set_Camera_viewer_width_height(temp_viewer_width, temp_viewer_height);
                     // Centres the preview; a frame larger than the form gets negative coordinates.
                     this.Camera_viewer.Location = new Point(((this.Width - this.Camera_viewer.Width) / 2), ((this.Height - this.Camera_viewer.Height) / 2));
@@ -2001,14 +2001,14 @@ namespace VIO
             if (this.camera_rotation == 90 || this.camera_rotation == -90)
             {
                 this.Camera_viewer.Width = height;
-                float ratio = (float)height / (float)this.Resolutions[this.camera_resolution].Width;
+                float ratio = (float)height / this.Resolutions[this.camera_resolution].Width;
                 switch (this.camera_format)
                 {
                     case "Stretch":
-                        this.Camera_viewer.Height = (int)((float)width * ratio);
+                        this.Camera_viewer.Height = (int)(width * ratio);
                         break;
                     case "Stretch (keep ratio)":
-                        this.Camera_viewer.Height = (int)((float)height / ratio);
+                        this.Camera_viewer.Height = (int)(height / ratio);
                         break;
                     default:
                         this.Camera_viewer.Height = width;
@@ -2461,7 +2461,7 @@ namespace VIO
                             }
                             else
                             {
-                                this.Camera_viewer.Image = this.Pic_viewed.Rotate((int)this.camera_rotation);
+                                this.Camera_viewer.Image = this.Pic_viewed.Rotate(this.camera_rotation);
                             }
                         }));
 
@@ -2476,7 +2476,7 @@ namespace VIO
                            }
                            else
                            {
-                               this.Camera_viewer.Image = this.Pic_captured.Rotate((int)this.camera_rotation);
+                               this.Camera_viewer.Image = this.Pic_captured.Rotate(this.camera_rotation);
                            }
                        }));
             }
@@ -2538,7 +2538,7 @@ namespace VIO
                 if (this.detection_save_rotation != 0)
                 {
                     // The rotated copy is written to disk; pic_to_save itself is not rotated.
-                    pic_to_save.Rotate((int)this.detection_save_rotation).Save(path_complete, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    pic_to_save.Rotate(this.detection_save_rotation).Save(path_complete, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
                 else
                 {
