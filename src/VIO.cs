@@ -480,8 +480,6 @@ namespace VIO
 
             this.Camera = new Camera();
 
-            this.Resolutions = new List<CameraResolution>();
-
             this.Resolutions = Camera.GetAvailableResolutions();
 
 
@@ -494,7 +492,6 @@ namespace VIO
 
             this.detection_filter_squares_squaresdetected = 0;
 
-            this.Appstarted = new System.DateTime();
             this.Appstarted = System.DateTime.Now;
             this.detection_save_timereached = false;
             // Seconds after start before any picture is saved or any alert is sent.
@@ -1958,32 +1955,23 @@ namespace VIO
         /// </summary>
         private void Set_Camera_viewer_format()
         {
-            int temp_viewer_width = 1;
-            int temp_viewer_height = 1;
-
             switch (this.camera_format)
             {
                 case "Normal":
                     this.Camera_viewer.SizeMode = PictureBoxSizeMode.Normal;
-                    temp_viewer_width = Math.Abs(this.Resolutions[this.camera_resolution].Width);
-                    temp_viewer_height = Math.Abs(this.Resolutions[this.camera_resolution].Height);
-                    this.Set_Camera_viewer_width_height(temp_viewer_width, temp_viewer_height);
+                    this.Set_Camera_viewer_width_height(Math.Abs(this.Resolutions[this.camera_resolution].Width), Math.Abs(this.Resolutions[this.camera_resolution].Height));
                     // Centres the preview; a frame larger than the form gets negative coordinates.
                     this.Camera_viewer.Location = new Point(((this.Width - this.Camera_viewer.Width) / 2), ((this.Height - this.Camera_viewer.Height) / 2));
                     break;
 
                 case "Stretch":
                     this.Camera_viewer.SizeMode = PictureBoxSizeMode.StretchImage;
-                    temp_viewer_width = this.Width;
-                    temp_viewer_height = this.Height;
-                    this.Set_Camera_viewer_width_height(temp_viewer_width, temp_viewer_height);
+                    this.Set_Camera_viewer_width_height(this.Width, this.Height);
                     this.Camera_viewer.Location = new Point(0, ((this.Height - this.Camera_viewer.Height) / 2));
                     break;
                 case "Stretch (keep ratio)":
                     this.Camera_viewer.SizeMode = PictureBoxSizeMode.StretchImage;
-                    temp_viewer_width = this.Width;
-                    temp_viewer_height = this.Height;
-                    this.Set_Camera_viewer_width_height(temp_viewer_width, temp_viewer_height);
+                    this.Set_Camera_viewer_width_height(this.Width, this.Height);
                     this.Camera_viewer.Location = new Point(0, ((this.Height - this.Camera_viewer.Height) / 2));
                     break;
             }
@@ -2584,7 +2572,7 @@ namespace VIO
                 //2. Send the messages to all the numbers
                 if (send_sms_now == true)
                 {
-                    if (sms_numbers.Count > 0 && this.sms_numbers.Count > 0)
+                    if (this.sms_numbers.Count > 0)
                     {
                         for (int cnt_numbers = 0; cnt_numbers < this.sms_numbers.Count; cnt_numbers++)
                         {
@@ -3042,7 +3030,6 @@ namespace VIO
             this.flag_quit = true;
             if (this.Capture_thread != null)
             {
-                this.wait_before_close = new DateTime();
                 this.wait_before_close = DateTime.Now;
 
                 // We want to stop the threads before closing the app, not forcefully close them.
