@@ -1204,13 +1204,13 @@ namespace VIO
 
             /* ________________________________________________*/
             //Create Label
-            Label lbl_menu_email_enable_subject_minbefore = new System.Windows.Forms.Label();
-            lbl_menu_email_enable_subject_minbefore.Text = "Max pics by email";
-            lbl_menu_email_enable_subject_minbefore.Height = (int)lbl_menu_email_enable_subject_minbefore.Font.Size + 20;
-            lbl_menu_email_enable_subject_minbefore.Width = (this.Width - (width_margin + width_right));
-            lbl_menu_email_enable_subject_minbefore.Location = new Point(width_margin, this.MENU_email_date.Location.Y + space_between_items + 10);
+            Label lbl_menu_email_maxpics = new System.Windows.Forms.Label();
+            lbl_menu_email_maxpics.Text = "Max pics by email";
+            lbl_menu_email_maxpics.Height = (int)lbl_menu_email_maxpics.Font.Size + 20;
+            lbl_menu_email_maxpics.Width = (this.Width - (width_margin + width_right));
+            lbl_menu_email_maxpics.Location = new Point(width_margin, this.MENU_email_date.Location.Y + space_between_items + 10);
             //Add item to page
-            this.MENU_email.Controls.Add(lbl_menu_email_enable_subject_minbefore);
+            this.MENU_email.Controls.Add(lbl_menu_email_maxpics);
 
             this.MENU_email_maxpics = new System.Windows.Forms.NumericUpDown();
             this.MENU_email_maxpics.Minimum = 1;
@@ -1218,8 +1218,8 @@ namespace VIO
             this.MENU_email_maxpics.Increment = 1;
             this.MENU_email_maxpics.Value = 10;
             this.MENU_email_maxpics.Width = (this.Width - (width_margin + width_right));
-            this.MENU_email_maxpics.Height = (int)lbl_menu_email_enable_subject_minbefore.Font.Size + 30;
-            this.MENU_email_maxpics.Location = new Point(width_margin, lbl_menu_email_enable_subject_minbefore.Location.Y + space_after_lbl);
+            this.MENU_email_maxpics.Height = (int)lbl_menu_email_maxpics.Font.Size + 30;
+            this.MENU_email_maxpics.Location = new Point(width_margin, lbl_menu_email_maxpics.Location.Y + space_after_lbl);
             //Add item to page
             this.MENU_email.Controls.Add(this.MENU_email_maxpics);
             /* ________________________________________________*/
@@ -1264,7 +1264,7 @@ namespace VIO
             this.MENU_email_mailto_remove.Click += new System.EventHandler(this.Event_menu_email_remove_validated);
             this.MENU_email_mailto_remove.Text = "Remove";
             this.MENU_email_mailto_remove.Width = (this.Width - (width_margin + width_right));
-            this.MENU_email_mailto_remove.Height = (int)lbl_menu_email_enable_subject_minbefore.Font.Size + 30;
+            this.MENU_email_mailto_remove.Height = (int)lbl_menu_email_maxpics.Font.Size + 30;
             this.MENU_email_mailto_remove.Location = new Point(width_margin, this.MENU_email_mailto.Location.Y + this.MENU_email_mailto.Height + 10);
             this.MENU_email_mailto_remove.Visible = false;
             this.MENU_email.Controls.Add(this.MENU_email_mailto_remove);
@@ -1273,7 +1273,7 @@ namespace VIO
             this.MENU_email_mailto_add.Click += new System.EventHandler(this.Event_menu_email_add_validated);
             this.MENU_email_mailto_add.Text = "Add";
             this.MENU_email_mailto_add.Width = (this.Width - (width_margin + width_right));
-            this.MENU_email_mailto_add.Height = (int)lbl_menu_email_enable_subject_minbefore.Font.Size + 30;
+            this.MENU_email_mailto_add.Height = (int)lbl_menu_email_maxpics.Font.Size + 30;
             this.MENU_email_mailto_add.Location = new Point(width_margin, this.MENU_email_mailto_mail_to_add.Location.Y + this.MENU_email_mailto_mail_to_add.Height + 3);
             this.MENU_email_mailto_add.Visible = false;
             this.MENU_email.Controls.Add(this.MENU_email_mailto_add);
@@ -2033,7 +2033,7 @@ namespace VIO
         /// zone; black erases it, matching the all-black blank mask. The brush is centred on the
         /// touch point with the pen width as its diameter.
         /// </summary>
-        private void Event_DeadZonesPic_MouseDown(object sender, MouseEventArgs e)
+        private void Event_DeadZonesPic_MouseMove(object sender, MouseEventArgs e)
         {
             SolidBrush paint;
             if (this.MENU_dead_zones_eraser.Checked)
@@ -2069,7 +2069,7 @@ namespace VIO
             this.MENU_dead_zones_picture.Location = new Point(1, 1);
             this.MENU_dead_zones.Controls.Add(this.MENU_dead_zones_picture);
             // MouseMove rather than MouseDown, so drawing follows the stylus.
-            this.MENU_dead_zones_picture.MouseMove +=new System.Windows.Forms.MouseEventHandler(this.Event_DeadZonesPic_MouseDown);
+            this.MENU_dead_zones_picture.MouseMove +=new System.Windows.Forms.MouseEventHandler(this.Event_DeadZonesPic_MouseMove);
             this.MENU_dead_zones_resolution.SelectedIndexChanged +=new System.EventHandler(this.Event_DeadZonesPic_resolution_changed);
 
         }

@@ -31,7 +31,7 @@ namespace VIO
             port = argport;
         }
 
-        public void test()
+        public void Start()
         {
             IPAddress serverIP = Dns.GetHostByName(Dns.GetHostName()).AddressList[0];
            

@@ -19,9 +19,9 @@ namespace VIO.Tests
             free.Stop();
 
             WebCamera camera = new WebCamera(port);
-            camera.test();
+            camera.Start();
 #pragma warning disable 618
-            // The address that test() listens on: this machine's own.
+            // The address that Start() listens on: this machine's own.
             IPAddress server = Dns.GetHostByName(Dns.GetHostName()).AddressList[0];
 #pragma warning restore 618
             using (TcpClient client = new TcpClient())
